@@ -13,8 +13,8 @@ namespace OBTAVEL
 
         /// <summary>
         /// Enabled and disabled match the 1/0 stored in PlayerPrefs, so a saved value can be
-        /// assigned directly. Unknown means the preference is read on the next call. Broken means
-        /// the native class is unusable.
+        /// assigned directly. Unknown, the state at start, means the saved preference is read on
+        /// the next call. Broken means the native class is unusable.
         /// </summary>
         private const int state_enabled = 1;
         private const int state_disabled = 0;
@@ -24,7 +24,7 @@ namespace OBTAVEL
         public static event Action<bool> OnVibroEnabled;
 
         private static AndroidJavaClass native_android_class = null;
-        private static int valid_state = state_enabled;
+        private static int valid_state = state_unknown;
 
         public static void SetEnabled(bool enabled, bool save_settings = false)
         {
@@ -49,6 +49,12 @@ namespace OBTAVEL
 
         public static bool IsEnabled()
         {
+            if (valid_state == state_unknown)
+            {
+                // With no saved preference the default 1 enables vibration.
+                valid_state = PlayerPrefs.GetInt(prefs_key, 1);
+            }
+
             return valid_state == state_enabled;
         }
 
@@ -64,13 +70,7 @@ namespace OBTAVEL
 
         private static void CallNative(string nameMethod, params object[] args)
         {
-            if (valid_state == state_unknown)
-            {
-                // With no saved preference the default 1 enables vibration.
-                valid_state = PlayerPrefs.GetInt(prefs_key, 1);
-            }
-
-            if (valid_state != state_enabled)
+            if (!IsEnabled())
             {
                 return;
             }

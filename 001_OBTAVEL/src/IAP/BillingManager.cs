@@ -11,8 +11,8 @@ namespace OBTAVEL.IAP
     /// </summary>
     public abstract class BillingManagerBase
     {
-        private static Action OnPurchaseFailure;
-        private static Action<bool> OnResultProductsRestore;
+        public static event Action OnPurchaseFailure;
+        public static event Action<bool> OnResultProductsRestore;
 
         
         public static ProductProperties[] Products_SKU

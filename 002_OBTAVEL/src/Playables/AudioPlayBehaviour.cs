@@ -21,5 +21,22 @@ namespace OBTAVEL.Playables
             // clip settings are common to both.
             return this.MemberwiseClone();
         }
+
+        public void OnBehaviourPlay(Playable playable, FrameData info)
+        {
+            playing = stream.Start();
+        }
+
+        /// <summary>
+        /// Called when the clip pauses or ends, and when the graph stops.
+        /// </summary>
+        public void OnBehaviourPause(Playable playable, FrameData info)
+        {
+            if (playing != null)
+            {
+                playing.Stop();
+                playing = null;
+            }
+        }
     }
 }

@@ -1,0 +1,9 @@
+namespace OBTAVEL.IAP
+{
+    public enum ProductType
+    {
+        Consumable,
+        NonConsumable,
+        Subscription
+    }
+}
