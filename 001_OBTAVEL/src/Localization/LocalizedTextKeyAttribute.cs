@@ -33,7 +33,7 @@ namespace OBTAVEL.Localization
     public class LocalizationText
     {
         [XmlArrayItem("String")] public LocalTextData[] data;
-        public Languages.Language loaded_lang { get; internal set; }
+        [XmlIgnore] public Languages.Language loaded_lang { get; internal set; }
 
         /// <summary>
         /// The single-root and several-root variants parse the same way here. The Obsolete format

@@ -200,8 +200,8 @@ namespace OBTAVEL.Audio
                 if (!busy)
                     return 0;
                 
-                // We are waiting for current clip and time left estimated using clip length and active time
-                return this.src.clip.length / this.src.pitch - this.src.time;
+                // We are waiting for current clip: the clip time left, played at the pitch
+                return (this.src.clip.length - this.src.time) / this.src.pitch;
             }
         }
 
