@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
 using OBTAVEL;
 using OBTAVEL.Audio;
 using UnityEngine;
@@ -21,6 +23,7 @@ namespace OBTAVEL.Tests
         {
             Console.SetOut(log);
             OBTAVELSettings.settings = new OBTAVELSettings();
+            Reset(typeof(LocalizationManager));
             PlayerPrefs.DeleteAll();
             Time.timeScale = 1f;
             AudioListener.pause = false;
@@ -41,10 +44,25 @@ namespace OBTAVEL.Tests
                 StandIn.RunFrame(seconds);
         }
 
-        /// <summary>A restart of the program, for one static class: its fields start anew.</summary>
-        protected static void Restart(Type type)
+        /// <summary>Sets every static field of the class to its default, as before first use.</summary>
+        protected static void Reset(Type type)
         {
-            type.TypeInitializer.Invoke(null, null);
+            foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!field.IsLiteral)
+                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            }
+        }
+
+        /// <summary>
+        /// A type of the library as the next run of the program sees it: a fresh load of the
+        /// library and the engine, with only what was saved to files.
+        /// </summary>
+        protected static Type NextRun(string typeName)
+        {
+            var context = new AssemblyLoadContext("next run", true);
+            context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "UnityEngine.dll"));
+            return context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "OBTAVEL.dll")).GetType(typeName);
         }
 
         protected static AudioClip Clip(string name, float seconds)

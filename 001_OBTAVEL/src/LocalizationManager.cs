@@ -12,16 +12,12 @@ namespace OBTAVEL
         private static LocalizationStorage storage;
         private static LocalizationText texts;
 
-        private static LocalizationStorage Storage
+        private static void LoadOnFirstUse()
         {
-            get
+            if (storage == null)
             {
-                if (storage == null)
-                {
-                    storage = new LocalizationResources();
-                    storage.InitLanguage();
-                }
-                return storage;
+                storage = new LocalizationResources();
+                storage.InitLanguage();
             }
         }
 
@@ -30,15 +26,17 @@ namespace OBTAVEL
         /// </summary>
         public static AudioClip GetSound(string name)
         {
+            LoadOnFirstUse();
             AudioClip clip;
-            if (Storage.TryGetSoundLang(name, out clip) || Storage.TryGetSoundNonLang(name, out clip))
+            if (storage.TryGetSoundLang(name, out clip) || storage.TryGetSoundNonLang(name, out clip))
                 return clip;
             return null;
         }
 
         public static Languages.Language GetLanguage()
         {
-            return Storage.GetLoadedLang();
+            LoadOnFirstUse();
+            return storage.GetLoadedLang();
         }
 
         /// <summary>
@@ -47,7 +45,8 @@ namespace OBTAVEL
         /// </summary>
         public static void SetLanguage(Languages.Language lang)
         {
-            Storage.InitLanguage(lang);
+            LoadOnFirstUse();
+            storage.InitLanguage(lang);
         }
 
         /// <summary>
@@ -56,6 +55,7 @@ namespace OBTAVEL
         /// </summary>
         public static string GetText(string key, string defVal = "")
         {
+            LoadOnFirstUse();
             return texts[key, defVal];
         }
 

@@ -38,9 +38,24 @@ namespace OBTAVEL.Localization
         /// <summary>
         /// The single-root and several-root variants parse the same way here. The Obsolete format
         /// reads CSV: the "Keys" column gives keys and the lang_key column gives texts, both
-        /// trimmed. If the first row lacks lang_key, it returns false with a null result.
+        /// trimmed. If the first row lacks lang_key, or the content does not parse, it returns false
+        /// with a null result.
         /// </summary>
         public static bool TryParse(string content, TextFormat format, out LocalizationText result, string lang_key = "")
+        {
+            try
+            {
+                return Parse(content, format, out result, lang_key);
+            }
+            catch (Exception ex)
+            {
+                ex.LogException("LocalizationText: could not parse " + format + "\n");
+                result = null;
+                return false;
+            }
+        }
+
+        private static bool Parse(string content, TextFormat format, out LocalizationText result, string lang_key)
         {
             switch (format)
             {
