@@ -299,8 +299,7 @@ namespace UnityEngine
         Russian,
         German,
         French,
-        Spanish,
-        Unknown
+        Spanish
     }
 
     public static class Application

@@ -50,10 +50,8 @@ namespace UnityEngine.Playables
 {
     public enum DirectorUpdateMode
     {
-        DSPClock,
         GameTime,
-        UnscaledGameTime,
-        Manual
+        UnscaledGameTime
     }
 
     public struct FrameData
@@ -138,7 +136,6 @@ namespace UnityEngine.Timeline
     [Flags]
     public enum ClipCaps
     {
-        None = 0,
         Looping = 1,
         ClipIn = 4,
         SpeedMultiplier = 8,

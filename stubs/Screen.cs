@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum KeyCode
     {
         None,
-        Space,
         F11,
         F12
     }
@@ -54,7 +53,6 @@ namespace UnityEngine
     public enum FilterMode
     {
         Point,
-        Bilinear,
         Trilinear
     }
 
