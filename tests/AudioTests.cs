@@ -34,9 +34,10 @@ namespace OBTAVEL.Tests
         [Fact]
         public void FinishedStreamReturnsToItsGroupAndIsUsedAgain()
         {
-            var first = AudioControllerBase.Play(Clip("a", 0.2f)).Group(AudioGroupSettings.VOICE).Start();
+            var first = AudioControllerBase.Play("beep").Group(AudioGroupSettings.VOICE).Start();
             var stream = first.GetStream();
-            Frames(3);
+            Assert.Equal(0.5f, first.TimeLeft(), 3);
+            Frames(6);
             Assert.Null(first.GetStream());
 
             var second = AudioControllerBase.Play(Clip("b", 0.2f)).Group(AudioGroupSettings.VOICE).Start();
@@ -62,6 +63,8 @@ namespace OBTAVEL.Tests
 
             Assert.Equal(new[] { 0f, 1.5f }, handler.intervals);
             Assert.Equal(2, handler.audio_clips.Length);
+            handler.AddIntervals(new[] { 0.5f, 0.5f, 2f });
+            Assert.Equal(new[] { 0.5f, 2f }, handler.intervals);
         }
 
         [Fact]

@@ -25,6 +25,7 @@ namespace OBTAVEL.Tests
             OBTAVELSettings.settings = new OBTAVELSettings();
             Reset(typeof(LocalizationManager));
             PlayerPrefs.DeleteAll();
+            PlayerPrefs.Save();
             Time.timeScale = 1f;
             AudioListener.pause = false;
             Debug.isDebugBuild = false;
@@ -55,14 +56,14 @@ namespace OBTAVEL.Tests
         }
 
         /// <summary>
-        /// A type of the library as the next run of the program sees it: a fresh load of the
-        /// library and the engine, with only what was saved to files.
+        /// The library as the next run of the program sees it: a fresh load of the library and the
+        /// engine, with only what was saved to files.
         /// </summary>
-        protected static Type NextRun(string typeName)
+        protected static Assembly NextRun()
         {
             var context = new AssemblyLoadContext("next run", true);
             context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "UnityEngine.dll"));
-            return context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "OBTAVEL.dll")).GetType(typeName);
+            return context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "OBTAVEL.dll"));
         }
 
         protected static AudioClip Clip(string name, float seconds)

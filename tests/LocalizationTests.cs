@@ -49,9 +49,17 @@ namespace OBTAVEL.Tests
             Assert.Contains("not available for project German", log.ToString());
             Assert.Equal(Languages.Language.Russian, LocalizationManager.GetLanguage());
 
-            Reset(typeof(LocalizationManager));
-            Assert.Equal(Languages.Language.Russian, LocalizationManager.GetLanguage());
-            Assert.Equal("Привет", LocalizationManager.GetText("greeting"));
+            Frames(1);
+            var next = NextRun();
+            var settings = next.GetType("OBTAVEL.OBTAVELSettings").GetField("settings").GetValue(null);
+            var language = next.GetType("OBTAVEL.Localization.Languages+Language");
+            var languages = Array.CreateInstance(language, 2);
+            languages.SetValue(Enum.Parse(language, "English"), 0);
+            languages.SetValue(Enum.Parse(language, "Russian"), 1);
+            settings.GetType().GetField("languages").SetValue(settings, languages);
+            var manager = next.GetType("OBTAVEL.LocalizationManager");
+            Assert.Equal("Russian", manager.GetMethod("GetLanguage").Invoke(null, null).ToString());
+            Assert.Equal("Привет", manager.GetMethod("GetText").Invoke(null, new object[] { "greeting", "" }));
         }
 
         [Fact]

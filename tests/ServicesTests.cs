@@ -102,7 +102,7 @@ namespace OBTAVEL.Tests
             Assert.Equal(uid, Utils.GetUID());
 
             Frames(1);
-            Assert.Equal(uid, NextRun("OBTAVEL.Utils").GetMethod("GetUID").Invoke(null, null));
+            Assert.Equal(uid, NextRun().GetType("OBTAVEL.Utils").GetMethod("GetUID").Invoke(null, null));
         }
 
         [Fact]
@@ -233,7 +233,7 @@ namespace OBTAVEL.Tests
             Assert.DoesNotContain("Vibrate(200)", log.ToString());
 
             Frames(1);
-            Assert.False((bool)NextRun("OBTAVEL.Vibration").GetMethod("IsEnabled").Invoke(null, null));
+            Assert.False((bool)NextRun().GetType("OBTAVEL.Vibration").GetMethod("IsEnabled").Invoke(null, null));
         }
     }
 }
