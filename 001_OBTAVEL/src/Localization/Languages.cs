@@ -26,9 +26,12 @@ namespace OBTAVEL.Localization
         /// </summary>
         public static Language DetectLanguage(bool use_saved)
         {
-            var saved = PlayerPrefs.GetString(prefs_key).ToEnum(Language.None);
-            if (use_saved && IsAvailable(saved))
-                return saved;
+            if (use_saved)
+            {
+                var saved = PlayerPrefs.GetString(prefs_key).ToEnum(Language.None);
+                if (IsAvailable(saved))
+                    return saved;
+            }
 
             var device = Application.systemLanguage.ToString().ToEnum(Language.None);
             return IsAvailable(device) ? device : OBTAVELSettings.settings.languages[0];
