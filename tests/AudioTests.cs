@@ -179,6 +179,7 @@ namespace OBTAVEL.Tests
             AudioControllerBase.Play(Clip("Shot", 5f)).Start();
 
             Assert.True(group.IsSoundPlaying("Shot"));
+            Assert.Equal(new[] { "Shot" }, group.GetPlayingNames().Keys);
             Assert.False(group.IsSoundPlaying("shot"));
             Assert.Equal(0, group.StopSound(""));
             Assert.Equal(2, group.StopSound("shot"));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Loader;
@@ -13,7 +14,7 @@ namespace OBTAVEL.Tests
 {
     /// <summary>
     /// Engine state is static: each test starts from default settings, a still clock, silent groups
-    /// and empty preferences, and reads the log from the console.
+    /// with empty pools and empty preferences, and reads the log from the console.
     /// </summary>
     public abstract class EngineTest
     {
@@ -23,7 +24,7 @@ namespace OBTAVEL.Tests
         {
             Console.SetOut(log);
             OBTAVELSettings.settings = new OBTAVELSettings();
-            Reset(typeof(LocalizationManager));
+            ResetManager();
             PlayerPrefs.DeleteAll();
             PlayerPrefs.Save();
             Time.timeScale = 1f;
@@ -36,6 +37,7 @@ namespace OBTAVEL.Tests
                 group.Release();
                 group.SetVolume(1f);
                 group.Mute(false);
+                ((Queue<AudioStream>)pool.GetValue(group)).Clear();
             }
         }
 
@@ -45,14 +47,16 @@ namespace OBTAVEL.Tests
                 StandIn.RunFrame(seconds);
         }
 
-        /// <summary>Sets every static field of the class to its default, as before first use.</summary>
-        protected static void Reset(Type type)
+        static readonly FieldInfo pool = typeof(AudioStreamContainer).GetField("container", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        /// <summary>The manager's static fields as they stand before its first use.</summary>
+        static readonly FieldInfo[] managerFields = typeof(LocalizationManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic);
+        static readonly object[] managerStart = Array.ConvertAll(managerFields, field => field.GetValue(null));
+
+        protected static void ResetManager()
         {
-            foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (!field.IsLiteral)
-                    field.SetValue(null, null);
-            }
+            for (int i = 0; i < managerFields.Length; i++)
+                managerFields[i].SetValue(null, managerStart[i]);
         }
 
         /// <summary>

@@ -127,11 +127,14 @@ namespace OBTAVEL.Tests
             int calls = 0;
             LocalizationText result = null;
             LoadableLangText.LoadResult onDone = (r, ok, lang) => { calls++; result = ok ? r : null; };
+            OBTAVELSettings.settings.localization_texts = path;
+            Assert.Equal("wait", LocalizationManager.GetText("greeting", "wait"));
 
             new LoadableLangText(path, TextFormat.XmlSingleRoot, onDone, Languages.Language.English).Load();
             Frames(1);
             Assert.Equal(1, calls);
             Assert.Equal("Served", result["greeting"]);
+            Assert.Equal("Served", LocalizationManager.GetText("greeting"));
             Assert.False(File.Exists(cache));
             Frames(1);
             Assert.True(File.Exists(cache));
@@ -153,7 +156,10 @@ namespace OBTAVEL.Tests
         static void Serve(IAsyncResult ar)
         {
             var server = (HttpListener)ar.AsyncState;
+            if (!server.IsListening)
+                return;
             var context = server.EndGetContext(ar);
+            server.BeginGetContext(Serve, server);
             var body = context.Request.Url.AbsolutePath == "/texts/English.xml"
                 ? "<LocalizationText><data><String key=\"greeting\" text=\"Served\" /></data></LocalizationText>"
                 : "";

@@ -19,6 +19,11 @@ namespace OBTAVEL.Tests
                 PurchaseSucceded(product.sku);
             }
 
+            public static void Cancel(string sku)
+            {
+                PurchaseCanceled(sku);
+            }
+
             public static void Restore()
             {
                 ResultProductsRestore(true);
@@ -32,6 +37,7 @@ namespace OBTAVEL.Tests
             OBTAVELSettings.settings.products_SKU = new[] { new ProductProperties("noads", "sku.noads", ProductType.NonConsumable, true) };
             BillingManagerBase.OnToggleADS += OnAds;
             BillingManagerBase.OnPurchaseSucceded += OnSucceded;
+            BillingManagerBase.OnPurchaseCanceled += OnCanceled;
             BillingManagerBase.OnPurchaseFailure += OnFailure;
             BillingManagerBase.OnResultProductsRestore += OnRestored;
         }
@@ -40,6 +46,7 @@ namespace OBTAVEL.Tests
         {
             BillingManagerBase.OnToggleADS -= OnAds;
             BillingManagerBase.OnPurchaseSucceded -= OnSucceded;
+            BillingManagerBase.OnPurchaseCanceled -= OnCanceled;
             BillingManagerBase.OnPurchaseFailure -= OnFailure;
             BillingManagerBase.OnResultProductsRestore -= OnRestored;
             BillingManagerBase.OnPreparationPurchase -= TestStore.Buy;
@@ -48,16 +55,20 @@ namespace OBTAVEL.Tests
 
         void OnAds(bool on) { heard.Add("ads " + on); }
         void OnSucceded(ProductProperties product) { heard.Add("bought " + product.product + " " + BillingManagerBase.IsProductPurchased(product.product)); }
+        void OnCanceled(ProductProperties product) { heard.Add("canceled " + product.product); }
         void OnFailure() { heard.Add("failed"); }
         void OnRestored(bool success) { heard.Add("restored " + success); }
 
         [Fact]
         public void ProviderPurchaseSavesTheProductTurnsAdsOffThenReportsSuccess()
         {
+            TestStore.Cancel("sku.unknown");
+            TestStore.Cancel("sku.noads");
+            Assert.False(BillingManagerBase.IsProductPurchased("noads"));
             BillingManagerBase.OnPreparationPurchase += TestStore.Buy;
             BillingManagerBase.Purchase("noads");
 
-            Assert.Equal(new[] { "ads False", "bought noads True" }, heard);
+            Assert.Equal(new[] { "canceled noads", "ads False", "bought noads True" }, heard);
             Assert.True(BillingManagerBase.IsProductPurchased("noads"));
         }
 

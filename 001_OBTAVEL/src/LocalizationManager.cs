@@ -10,7 +10,7 @@ namespace OBTAVEL
     public static class LocalizationManager
     {
         private static LocalizationStorage storage;
-        private static LocalizationText texts;
+        private static LocalizationText texts = new LocalizationText { data = new LocalTextData[0] };
 
         private static void LoadOnFirstUse()
         {

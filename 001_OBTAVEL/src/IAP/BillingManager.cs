@@ -161,6 +161,19 @@ namespace OBTAVEL.IAP
                 OnPurchaseSucceded(product);
         }
 
+        protected static void PurchaseCanceled(string sku)
+        {
+            DebugLog("purchaseCanceledEvent: '" + sku + "'", false);
+
+            ProductProperties product = GetPropertyBySku(sku);
+
+            if (product.product == ProductProperties.empty_product_name) 
+                return;
+
+            if (OnPurchaseCanceled != null) 
+                OnPurchaseCanceled(product);
+        }
+
         protected static void PurchaseFailed()
         {
             if (OnPurchaseFailure != null) OnPurchaseFailure();

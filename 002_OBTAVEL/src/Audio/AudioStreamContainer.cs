@@ -90,7 +90,7 @@ namespace OBTAVEL.Audio
 			for (int i = 0; i < array.Length; i++)
 			{
 				if (array[i].isPlaying)
-					dict.Add(array[i].clip.name, tmp_volume > 0 ? (array[i].volume / tmp_volume) : 0);
+					dict[array[i].clip.name] = tmp_volume > 0 ? (array[i].volume / tmp_volume) : 0;
 			}
 			return dict;
 		}
