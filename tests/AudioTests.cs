@@ -1,3 +1,4 @@
+using System.Globalization;
 using OBTAVEL.Audio;
 using OBTAVEL.SceneManagement;
 using UnityEngine;
@@ -65,6 +66,9 @@ namespace OBTAVEL.Tests
             Assert.Equal(2, handler.audio_clips.Length);
             handler.AddIntervals(new[] { 0.5f, 0.5f, 2f });
             Assert.Equal(new[] { 0.5f, 2f }, handler.intervals);
+
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Assert.Equal(new[] { 0f, 1.5f }, AudioControllerBase.Play("hello", "||1.5", "beep").intervals);
         }
 
         [Fact]
@@ -94,12 +98,17 @@ namespace OBTAVEL.Tests
         {
             var clip = Clip("dup", 1f);
             AudioControllerBase.Play(clip).Start();
-            bool completed = false;
-            var second = AudioControllerBase.Play(clip).AllowDuplicate(false).OnComplete(() => completed = true).Start();
+            int completed = 0;
+            var handler = AudioControllerBase.Play(null, clip).AllowDuplicate(false).OnComplete(() => completed++);
+            var second = handler.Start();
 
-            Assert.True(completed);
+            Assert.Equal(1, completed);
             Assert.Equal(0f, second.TimeLeft());
+            Assert.False(handler.isSoundStarted);
             Assert.Equal(1, AudioControllerBase.GetGroup(AudioGroupSettings.FX).StopSound("dup"));
+            handler.Start().Stop();
+            Assert.Equal(1, completed);
+            Assert.Equal(0f, AudioControllerBase.Play((AudioClip)null).AllowDuplicate(false).Start().TimeLeft());
         }
 
         [Fact]

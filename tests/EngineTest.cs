@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Loader;
@@ -14,7 +15,8 @@ namespace OBTAVEL.Tests
 {
     /// <summary>
     /// Engine state is static: each test starts from default settings, a still clock, silent groups
-    /// with empty pools and empty preferences, and reads the log from the console.
+    /// with empty pools, empty preferences and the invariant culture, and reads the log from the
+    /// console.
     /// </summary>
     public abstract class EngineTest
     {
@@ -23,6 +25,7 @@ namespace OBTAVEL.Tests
         protected EngineTest()
         {
             Console.SetOut(log);
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             OBTAVELSettings.settings = new OBTAVELSettings();
             ResetManager();
             PlayerPrefs.DeleteAll();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using OBTAVEL.SceneManagement;
 using UnityEngine;
 
@@ -113,11 +114,11 @@ namespace OBTAVEL.Audio
                 for (int i = 0; i < sound.Length; i++)
                 {
                     // "||1.5" adds 1.5 s of pause. Consecutive pauses add up, and unparseable ones
-                    // are ignored. Parsing follows the current culture's decimal separator.
+                    // are ignored. The decimal separator is always a dot, whatever the culture.
                     if (sound[i].StartsWith("||"))
                     {
                         float waitTime;
-                        if (float.TryParse(sound[i].Substring(2), out waitTime))
+                        if (float.TryParse(sound[i].Substring(2), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out waitTime))
                         {
                             waiter += waitTime;
                         }

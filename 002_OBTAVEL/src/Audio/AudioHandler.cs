@@ -91,7 +91,9 @@ namespace OBTAVEL.Audio
                     complete_action();
                 }
 
-                return playingSound = new PlayingSound();
+                // Nothing plays: the callbacks have fired and the handler stays free to start again.
+                complete_action = null;
+                return new PlayingSound();
             }
 
             AudioStreamContainer container = AudioControllerBase.GetGroup(stream_group_id);
@@ -107,14 +109,15 @@ namespace OBTAVEL.Audio
             {
                 for (int i = 0; i < audio_clips.Length; i++)
                 {
-                    if (container.IsSoundPlaying(audio_clips[i].name))
+                    if (audio_clips[i] && container.IsSoundPlaying(audio_clips[i].name))
                     {
                         if (complete_action != null)
                         {
                             complete_action();
                         }
 
-                        return playingSound = new PlayingSound();
+                        complete_action = null;
+                        return new PlayingSound();
                     }
                 }
             }
@@ -159,7 +162,7 @@ namespace OBTAVEL.Audio
             else
             {
                 result_stream.Play(audio_clips[0], complete_action, container, this);
-                duration = audio_clips[0].length / Mathf.Abs(pitch);
+                duration = audio_clips[0] ? audio_clips[0].length / Mathf.Abs(pitch) : 0;
             }
 
             // One extra frame so the lifetime does not end just before the stream stops.

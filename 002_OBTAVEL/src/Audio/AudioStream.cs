@@ -28,6 +28,11 @@ namespace OBTAVEL.Audio
         /// When set, group mute no longer changes this source's mute. Every Play resets it.
         /// </summary>
         private bool mute_self = false;
+        /// <summary>
+        /// The handler's managed_call_stop of the last single-clip Play: when false, un-looping
+        /// starts no stop monitor either.
+        /// </summary>
+        private bool managed_call_stop = true;
 
         private Coroutine sound_stop_monitor;
         private Coroutine sequence_playing;
@@ -82,6 +87,7 @@ namespace OBTAVEL.Audio
             this.src.mute = container.IsMuted();
             this.src.loop = handler.Loop();
             this.mute_self = false;
+            this.managed_call_stop = handler.managed_call_stop;
 
             busy = true;
 
@@ -239,7 +245,7 @@ namespace OBTAVEL.Audio
 
 
                 // Changes during a sequence are ignored. For a single clip, looping removes the
-                // stop monitor and un-looping restores it.
+                // stop monitor and un-looping restores it, unless the caller stops the sound.
                 if (this.IsPlaying())
                 {
                     if (!this.IsSequence())
@@ -357,7 +363,7 @@ namespace OBTAVEL.Audio
 
         private void ResumeSoundStopMonitor()
         {
-            if (!IsSequence() && IsPlaying() && !this.src.loop && this.src.clip != null)
+            if (managed_call_stop && !IsSequence() && IsPlaying() && !this.src.loop && this.src.clip != null)
             {
                 StartSoundStopMonitor();
             }
