@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -95,6 +96,11 @@ namespace OBTAVEL.Tests
             var rows = CSVReader.Read(csv);
             Assert.Equal(3, rows[1]["English"]);
             Assert.Equal(2.5f, rows[1]["Russian"]);
+
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Assert.Equal(2.5f, CSVReader.Read(csv)[1]["Russian"]);
+            Assert.True(LocalizationText.TryParse(csv, TextFormat.Obsolete, out text, "Russian"));
+            Assert.Equal("2.5", text["number"]);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
@@ -34,8 +35,8 @@ namespace OBTAVEL.Localization
                     //remove trim and quoutes from the string
                     rawValue = rawValue.TrimStart(quoteListChar).TrimEnd(quoteListChar).Replace("\\", "");
                     // Values become int when possible, else float, else stay string. For example,
-                    // "3" becomes 3 and "2.5" becomes 2.5f. float.TryParse follows the current
-                    // culture.
+                    // "3" becomes 3 and "2.5" becomes 2.5f. The decimal separator is always a dot,
+                    // whatever the culture.
                     object res = rawValue;
 
                     int n;
@@ -46,7 +47,7 @@ namespace OBTAVEL.Localization
                     else
                     {
                         float f;
-                        if (float.TryParse(rawValue, out f))
+                        if (float.TryParse(rawValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out f))
                             res = f;
                     }
 

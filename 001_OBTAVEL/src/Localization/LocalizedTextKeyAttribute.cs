@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
@@ -77,14 +78,14 @@ namespace OBTAVEL.Localization
                 case TextFormat.Obsolete:
                     var data = CSVReader.Read(content);
                     var localizationData = new LocalTextData[data.Count];
-                    if (data[0].ContainsKey(lang_key))
+                    if (data.Count > 0 && data[0].ContainsKey(lang_key))
                     {
                         for (int i = 0; i < data.Count; i++)
                         {
                             var textData = new LocalTextData
                             {
-                                key = data[i]["Keys"].ToString().Trim(),
-                                text = data[i][lang_key].ToString().Trim()
+                                key = Convert.ToString(data[i]["Keys"], CultureInfo.InvariantCulture).Trim(),
+                                text = Convert.ToString(data[i][lang_key], CultureInfo.InvariantCulture).Trim()
                             };
                             localizationData[i] = textData;
                         }
