@@ -50,7 +50,7 @@ namespace OBTAVEL.Tests
                 StandIn.RunFrame(seconds);
         }
 
-        static readonly FieldInfo pool = typeof(AudioStreamContainer).GetField("container", BindingFlags.Instance | BindingFlags.NonPublic);
+        static readonly FieldInfo pool = typeof(AudioStreamContainer).GetField("stream_pool", BindingFlags.Instance | BindingFlags.NonPublic);
 
         /// <summary>The manager's static fields as they stand before its first use.</summary>
         static readonly FieldInfo[] managerFields = typeof(LocalizationManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic);

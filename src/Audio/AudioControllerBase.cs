@@ -174,17 +174,17 @@ namespace OBTAVEL.Audio
             }
         }
 
-        public static void MuteAllStreams(bool param, bool save_settings = false)
+        public static void MuteAllStreams(bool mute, bool save_settings = false)
         {
             for (int i = 0; i < groups.Length; i++)
             {
-                groups[i].Mute(param, save_settings);
+                groups[i].Mute(mute, save_settings);
             }
         }
 
-        public static void Pause(bool param)
+        public static void Pause(bool pause)
         {
-            AudioListener.pause = param;
+            AudioListener.pause = pause;
         }
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace OBTAVEL.Audio
             }
             catch (Exception e)
             {
-                OBTAVEL.Utils.LogException(e, "Audio Groups are not initialized!");
+                Utils.LogException(e, "Audio Groups are not initialized!");
                 return null;
             }
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using OBTAVEL.Audio;
 using UnityEngine;
 using UnityEngine.Audio;
 
@@ -37,7 +36,7 @@ namespace OBTAVEL.Audio
         private Coroutine sound_stop_monitor;
         private Coroutine sequence_playing;
         
-        private Coroutine smooth_voume_change_action;
+        private Coroutine smooth_volume_change_action;
 
         public event Action OnComplete;
 
@@ -136,7 +135,7 @@ namespace OBTAVEL.Audio
 
             if (OBTAVELSettings.settings.audio_controller_debug)
             {
-                LogMessage("Playing sequence " + OBTAVEL.Utils.ConvertToString(clips));
+                LogMessage("Playing sequence " + Utils.ConvertToString(clips));
             }
 
             this.OnComplete = on_stop_callback;
@@ -162,9 +161,7 @@ namespace OBTAVEL.Audio
 
         private IEnumerator PlaySequence(AudioClip[] clips, float[] intervals)
         {
-            int clipsCount = clips.Length;
-
-            for (int i = 0; i < clipsCount; i++)
+            for (int i = 0; i < clips.Length; i++)
             {
                 if (intervals != null && intervals.Length > i)
                 {
@@ -403,9 +400,9 @@ namespace OBTAVEL.Audio
             {
                 // Coroutines are stopped first so neither a pending clip nor a volume fade touches
                 // the source after it stops.
-                CoroutineHandler.Stop(smooth_voume_change_action);
+                CoroutineHandler.Stop(smooth_volume_change_action);
                 CoroutineHandler.Stop(sequence_playing);
-                smooth_voume_change_action = null;
+                smooth_volume_change_action = null;
                 sequence_playing = null;
 
                 Unsubscribe();
@@ -445,13 +442,13 @@ namespace OBTAVEL.Audio
         /// <returns></returns>
         public AudioClip GetClip()
         {
-            AudioClip Clip = null;
+            AudioClip clip = null;
             if (this.src)
             {
-                Clip = this.src.clip;
+                clip = this.src.clip;
             }
 
-            return Clip;
+            return clip;
         }
 
         /// <summary>
@@ -460,15 +457,15 @@ namespace OBTAVEL.Audio
         /// <returns></returns>
         public string GetClipName()
         {
-            string Name = "";
+            string name = "";
 
-            AudioClip Clip = this.GetClip();
-            if (Clip)
+            AudioClip clip = this.GetClip();
+            if (clip)
             {
-                Name = Clip.name;
+                name = clip.name;
             }
 
-            return Name;
+            return name;
         }
 
         /// <summary>

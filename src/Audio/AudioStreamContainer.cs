@@ -1,4 +1,3 @@
-using OBTAVEL;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -10,7 +9,7 @@ namespace OBTAVEL.Audio
 	/// </summary>
 	public sealed class AudioStreamContainer
 	{
-		Queue<AudioStream> container = new Queue<AudioStream>();
+		Queue<AudioStream> stream_pool = new Queue<AudioStream>();
 
 		/// <summary>
 		/// Stream type delegate.
@@ -24,7 +23,7 @@ namespace OBTAVEL.Audio
 		private const string settings_volume_pref = "volume";
 		private const string settings_muted_pref = "muted";
 
-		private readonly GameObject src_parent=null;
+		private readonly GameObject src_parent;
 
 		public readonly string stream_type_name;
 		public readonly AudioGroupSettings group_settings;
@@ -42,7 +41,7 @@ namespace OBTAVEL.Audio
 			// Settings are keyed by prefix plus group name, so each group persists separately.
 			// With nothing saved, volume is 1 and the group is unmuted.
 			volume = PlayerPrefs.GetFloat(settings_volume_pref + name, 1f);
-			mute = PlayerPrefs.GetInt(settings_muted_pref + name, 0) == 1 ? true : false;
+			mute = PlayerPrefs.GetInt(settings_muted_pref + name, 0) == 1;
 			src_parent = new GameObject("[" + name + "] AudioSources");
 			// The parent holding every AudioSource of this group survives scene loads, so pooled
 			// streams stay valid.
@@ -58,22 +57,20 @@ namespace OBTAVEL.Audio
 			// Each new stream adds one more AudioSource to the shared parent, and GetPlayingNames
 			// later scans all of them.
 			AudioSource src = src_parent.AddComponent<AudioSource>();
-			AudioStream stream = new AudioStream(src);
-			return stream;
+			return new AudioStream(src);
 		}
 
 		internal void EnqueueStream(AudioStream stream)
 		{
-			container.Enqueue(stream);
+			stream_pool.Enqueue(stream);
 		}
 
 		private AudioStream DequeueStream()
 		{
 			AudioStream stream = null;
-			while (container.Count > 0)
+			if (stream_pool.Count > 0)
 			{
-				stream = container.Dequeue();
-				break;
+				stream = stream_pool.Dequeue();
 			}
 
 			return stream;
@@ -86,11 +83,11 @@ namespace OBTAVEL.Audio
 			// Reported volumes are divided by the group factor. For example, a source at 0.25 in a
 			// group whose volume times multiplier is 0.5 reports 0.5. A zero factor reports 0
 			// rather than dividing.
-			float tmp_volume = VolumeMultiplierForStreams();
+			float group_factor = VolumeMultiplierForStreams();
 			for (int i = 0; i < array.Length; i++)
 			{
 				if (array[i].isPlaying)
-					dict[array[i].clip.name] = tmp_volume > 0 ? (array[i].volume / tmp_volume) : 0;
+					dict[array[i].clip.name] = group_factor > 0 ? (array[i].volume / group_factor) : 0;
 			}
 			return dict;
 		}
@@ -102,7 +99,7 @@ namespace OBTAVEL.Audio
 			if (!stream)
 			{
 
-				if (container.Count == 0)
+				if (stream_pool.Count == 0)
 					stream = CreateStream();
 				else
 					stream = GetStream();
@@ -126,10 +123,10 @@ namespace OBTAVEL.Audio
 		{
 			// Handlers increment the counter for each match, so any count above zero means
 			// playing.
-			int stopped = 0;
+			int playing = 0;
 			if (OnSoundPlayingRequest != null)
-				OnSoundPlayingRequest(snd_name, ref stopped);
-			return stopped > 0;
+				OnSoundPlayingRequest(snd_name, ref playing);
+			return playing > 0;
 		}
 
 		public void Release()
@@ -139,15 +136,15 @@ namespace OBTAVEL.Audio
 				OnStopSound(null, ref total);
 		}
 
-		public void Mute(bool param, bool save_settings = false)
+		public void Mute(bool mute, bool save_settings = false)
 		{
-			mute = param;
+			this.mute = mute;
 			if (save_settings)
 			{
-				PlayerPrefs.SetInt(settings_muted_pref + stream_type_name, param ? 1 : 0);
+				PlayerPrefs.SetInt(settings_muted_pref + stream_type_name, mute ? 1 : 0);
 				NextFrameCall.SavePrefs();
 			}
-			if (OnGroupMuted != null) OnGroupMuted(param);
+			if (OnGroupMuted != null) OnGroupMuted(mute);
 		}
 
 		public bool IsMusicLike()

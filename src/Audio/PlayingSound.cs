@@ -49,7 +49,7 @@ namespace OBTAVEL.Audio
 		public float TimeLeft()
 		{
 			// For a sequence, this returns the total length rather than the remaining time.
-			if(CheckAllow()) return IsSequence() ? (audio_length) : stream.timeLeft;
+			if(CheckAllow()) return IsSequence() ? audio_length : stream.timeLeft;
 			return 0;
 		}
 
@@ -74,8 +74,8 @@ namespace OBTAVEL.Audio
 		public PlayingSound Volume(float volume)
 		{
 			// Any negative value selects the default of 1.
-			if (volume < 0) volume = 1; ;
-			if (CheckAllow()) stream.volume = (volume);
+			if (volume < 0) volume = 1;
+			if (CheckAllow()) stream.volume = volume;
 			return this;
 		}
 
@@ -119,9 +119,9 @@ namespace OBTAVEL.Audio
 			return this;
 		}
 
-		public static implicit operator float(PlayingSound handler)
+		public static implicit operator float(PlayingSound sound)
 		{
-			return handler.TimeLeft();
+			return sound.TimeLeft();
 		}
 
 		public void Dispose()

@@ -79,14 +79,14 @@ namespace OBTAVEL.Playables
         public static double CalculateDuration(AudioClip clip)
         {
             // Length in seconds from the sample count, e.g. 88200 samples at 44100 Hz = 2.0 s.
-            return (double)clip.samples / (double)clip.frequency;
+            return (double)clip.samples / clip.frequency;
         }
 
         public static double CalculatePitch(AudioClip clip, double required_duration)
         {
             // Pitch that fits the clip into required_duration, e.g. a 2.0 s clip into 2.5 s gives
             // 0.8. A zero duration divides by zero.
-            return (double)clip.samples / (double)clip.frequency / required_duration;
+            return (double)clip.samples / clip.frequency / required_duration;
         }
 
         public AudioPlayBehaviour audio = new AudioPlayBehaviour();

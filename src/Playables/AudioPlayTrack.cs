@@ -16,7 +16,7 @@ namespace OBTAVEL.Playables
     [TrackColor(0.66f, 0.12f, 0.77f)]
     public class AudioPlayTrack : PlayableTrack
     {
-        [AudioGroupIndexAttribute]
+        [AudioGroupIndex]
         public int group;
 
         public bool allowDuplicate = true;
