@@ -29,7 +29,7 @@ namespace OBTAVEL.Localization
         }
 
         /// <summary>
-        /// Creates LoadableLocalization object.
+        /// Creates LoadableLangText object.
         /// </summary>
         /// <param name="path">Path to resource. From resources: MySubFolder/File(without extension!); from web: URL</param>
         /// <param name="format">TextFormat.</param>

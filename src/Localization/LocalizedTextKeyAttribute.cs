@@ -99,7 +99,7 @@ namespace OBTAVEL.Localization
             return false;
         }
 
-        #region Indexators
+        #region Indexers
 
         /// <summary>
         /// The first matching key wins. A missing key with an empty default logs an error and

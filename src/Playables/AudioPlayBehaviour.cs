@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 using UnityEngine.Playables;
 
 namespace OBTAVEL.Playables

@@ -1,6 +1,4 @@
 using System;
-using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace OBTAVEL.SceneManagement
 {
@@ -8,7 +6,7 @@ namespace OBTAVEL.SceneManagement
     /// Marker for classes only, at most once per class, and not inherited by subclasses.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
-	public class InitializeSceneOfferAttribute : System.Attribute
+	public class InitializeSceneOfferAttribute : Attribute
     {
     }
 }

@@ -93,7 +93,7 @@ namespace OBTAVEL.Utility
             if (notResizedCapture != KeyCode.None)
             {
                 defaultCaptureHotkey = notResizedCapture;
-                KeyListener.AddKey(notResizedCapture, TakeDefaultCreenShot);
+                KeyListener.AddKey(notResizedCapture, TakeDefaultScreenShot);
             }
         }
         
@@ -108,15 +108,15 @@ namespace OBTAVEL.Utility
             }
         }
 
-        private void TakeDefaultCreenShot(KeyCode key)
+        private void TakeDefaultScreenShot(KeyCode key)
         {
             if (key == defaultCaptureHotkey)
             {
                 string shotName = "Sccreenshot_" + DateTime.Now.ToString("HH-mm-ss");
                 Debug.Log("Screen shot taken: " + shotName);
 
-                string resolshot = shotName + String.Format("({0}x{1})", Screen.width, Screen.height) + ".png";
-                ApplyScreenshot(resolshot, 1);
+                string fileName = shotName + String.Format("({0}x{1})", Screen.width, Screen.height) + ".png";
+                ApplyScreenshot(fileName, 1);
             }
         }
 
@@ -138,11 +138,11 @@ namespace OBTAVEL.Utility
             {
                 if (resolutions[i].SetScreen(defaultAspect, isHorizontal, lockingAspects))
                 {
-                    string resolshot = shotName + resolutions[i].ToString(isHorizontal) + ".png";
+                    string fileName = shotName + resolutions[i].ToString(isHorizontal) + ".png";
                     // Gives the new resolution a rendered frame before capturing, and one more
                     // frame after it before the next resize.
                     yield return new WaitForEndOfFrame();
-                    ApplyScreenshot(resolshot, resolutions[i].scale);
+                    ApplyScreenshot(fileName, resolutions[i].scale);
                     yield return new WaitForEndOfFrame();
                 }
             }

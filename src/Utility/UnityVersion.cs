@@ -1,6 +1,3 @@
-using System;
-using Object = UnityEngine.Object;
-
 namespace OBTAVEL.Utility
 {
     public static class UnityVersion
