@@ -30,7 +30,7 @@ namespace OBTAVEL
         {
             if (save_settings)
             {
-                PlayerPrefs.SetInt(prefs_key, enabled ? 1 : 0);
+                PlayerPrefs.SetInt(prefs_key, enabled ? state_enabled : state_disabled);
                 NextFrameCall.SavePrefs();
             }
 
@@ -51,8 +51,8 @@ namespace OBTAVEL
         {
             if (valid_state == state_unknown)
             {
-                // With no saved preference the default 1 enables vibration.
-                valid_state = PlayerPrefs.GetInt(prefs_key, 1);
+                // With no saved preference vibration is enabled.
+                valid_state = PlayerPrefs.GetInt(prefs_key, state_enabled);
             }
 
             return valid_state == state_enabled;
